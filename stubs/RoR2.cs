@@ -29,10 +29,7 @@ public struct ResourceAvailability
     }
 }
 
-public enum BodyIndex
-{
-    None = -1
-}
+public enum BodyIndex { }
 
 public static class BodyCatalog
 {
